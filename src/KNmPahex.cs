@@ -34,7 +34,7 @@ namespace KNmPahexBD
         /// <summary>
         /// Rebuilds the channel from the last address values and replays the last login input. The
         /// service contract requires a session, so a new channel has no login until ProgramLogin
-        /// runs again. A login result of 1 aborts the retry with the server's error text.
+        /// runs again. A login result of 1 aborts the retry with the login's error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -325,13 +325,13 @@ namespace KNmPahexBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {

@@ -71,6 +71,10 @@ namespace KNmPahexBD.Tests
             Assert.Equal("Falta la contraseña del usuario ana", error);
 
             Assert.Throws<COMException>(() => cliente.ProgramLogin("ana", out datos, out error));
+
+            Reconectar();
+            Assert.Equal(1, Login("ana", "secreto", out datos, out error));
+            Assert.NotEqual("", error);
         }
 
         [Fact]
