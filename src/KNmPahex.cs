@@ -85,14 +85,11 @@ namespace KNmPahexBD
                 else
                     return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have applied the delta before the timeout, so it is not resent.
                 InicializaServer();
-                retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retorno == null)
-                    return DBNull.Value;
-                else
-                    return retorno;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -530,14 +527,11 @@ namespace KNmPahexBD
                 pDataOUT = DataOUT;
                 return rsData;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have run the statement before the timeout, so it is not resent.
                 InicializaServer();
-                object[] pvParams = (object[])pDataIN;
-                object[] DataOUT;
-                int rsData = com.EjecutarSQL(pvParams, out DataOUT, out pStError);
-                pDataOUT = DataOUT;
-                return rsData;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

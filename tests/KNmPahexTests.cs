@@ -197,8 +197,9 @@ namespace KNmPahexBD.Tests
 
         /// <summary>
         /// Mono's WCF reports a call on a dropped session as TimeoutException, not as a
-        /// CommunicationException, so only the calls that also retry on a timeout can be shown
-        /// replaying the login here.
+        /// CommunicationException. On a timeout AS_GetRecords replays the login and answers, while
+        /// AS_ApplyUpdates and EjecutarSQL replay the login but do not resend, as the server may
+        /// already have done the work: the caller is told, and its next call answers.
         /// </summary>
         [Fact]
         public void RetryingCalls_OnADroppedConnection_ReplayTheLoginAndAnswer()
@@ -210,8 +211,10 @@ namespace KNmPahexBD.Tests
             Reconectar();
             Assert.Equal("empleados|1|0|select|x|o", Datos.AS_GetRecords("empleados", 1, out numero, 0, "select", ref parametros, ref propietario));
             Reconectar();
+            Assert.EndsWith("por favor ingrese nuevamente", Assert.Throws<COMException>(() => Datos.AS_ApplyUpdates("empleados", new byte[] { 1 }, 0, out numero, ref propietario)).Message);
             Assert.Equal(DBNull.Value, Datos.AS_ApplyUpdates("empleados", new byte[] { 1 }, 0, out numero, ref propietario));
             Reconectar();
+            Assert.EndsWith("por favor ingrese nuevamente", Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "select 1" }, out datos, out error)).Message);
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
         }
 
