@@ -56,6 +56,8 @@ namespace KNmPahexBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmPahexWCF>(valueA, valueB).Channel;
         }
 
