@@ -11,7 +11,7 @@ namespace KNmPahexBD
     [Guid("8A5D94F8-BC10-48E1-B282-10E875353685")]
     public interface IKNmPahex
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

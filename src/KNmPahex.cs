@@ -24,8 +24,8 @@ namespace KNmPahexBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         public KNmPahex()
         {
@@ -38,7 +38,7 @@ namespace KNmPahexBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // g_data_in is set only inside ProgramLogin, so the replay always sends the input of
             // the most recent login call.
@@ -49,16 +49,16 @@ namespace KNmPahexBD
         #region IAppServer Members
 
         /// <summary>
-        /// Keeps both values so InicializaServer can recreate the channel after a drop. This must
-        /// be called before any other member, because com stays unset until then.
+        /// Keeps the server and port so InicializaServer can recreate the channel after a drop. This
+        /// must be called before any other member, because com stays unset until then.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmPahexWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPahexWCF>(servidor, puerto).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
