@@ -460,8 +460,7 @@ namespace KNmPahexBD
             try
             {
                 object[] pvParams = (object[])pDataIN;
-                int rsData = com.GenerarRMT(pvParams);
-                return rsData;
+                return com.GenerarRMT(pvParams);
             }
             catch (FaultException e)
             {
